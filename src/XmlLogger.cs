@@ -26,6 +26,16 @@ internal class Module
     /// </summary>
     private static Dictionary<string, Assembly> assemblies;
 
+    /// <summary>
+    /// Runs when the ErrorSystem assembly loads: creates the cache and registers the resolver.
+    /// </summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void Initialize()
+    {
+        assemblies = new Dictionary<string, Assembly>();
+        AppDomain.CurrentDomain.AssemblyResolve += OnResolveAssembly;
+    }
+
     private static Assembly OnResolveAssembly(object sender, ResolveEventArgs args)
     {
         var assemblyName = "Vitevic.EmbeddedAssembly." + new AssemblyName(args.Name).Name + ".dll";
