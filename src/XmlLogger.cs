@@ -79,7 +79,7 @@ namespace ErrorSystem
         private CentralError.CentralError2 _errorDoc;
         private string _logFile;
         /// <summary>
-        /// Logging starts on; only Write(string) consults this flag.
+        /// Logging starts on; while it is off, both Write methods return without writing.
         /// </summary>
         private bool _enabled = true;
 
@@ -256,6 +256,8 @@ namespace ErrorSystem
         {
             try
             {
+                if (!Enabled) return;
+
                 // These exceptions are caught below and only reach the event log, never the
                 // caller.
                 if (logEntry == null) throw new ArgumentNullException("LogEntry");

@@ -117,6 +117,23 @@ public class XmlLoggerTests : IDisposable
     }
 
     [Fact]
+    public void Disabled_IgnoresWrites_ButWriteErrorStillWrites()
+    {
+        string file = LogPath();
+        XmlLogger logger = new XmlLogger("ACME", "Billing", file);
+        logger.Enabled = false;
+        string skeleton = File.ReadAllText(file);
+
+        logger.Write("ignored");
+        logger.Write(Sample());
+        Assert.Equal(skeleton, File.ReadAllText(file));
+
+        logger.WriteError(Sample());
+        Assert.Equal("boom", (string)Entries(file).Single().Element("message"));
+        Assert.False(logger.Enabled);
+    }
+
+    [Fact]
     public void Failure_GoesToTheApplicationEventLog_NotToTheCaller()
     {
         Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(_dir, "events"));
