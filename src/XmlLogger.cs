@@ -71,8 +71,8 @@ namespace ErrorSystem
     {
         private string _appId;
         /// <summary>
-        /// Kept as a field so Write(LogEntry) can pass it by ref; null when FindApplication found
-        /// no matching application or failed.
+        /// Kept as a field so Write(LogEntry) can pass it by ref; null when FindApplication
+        /// failed.
         /// </summary>
         private appType _appNode;
         private string _clientId;
@@ -105,8 +105,8 @@ namespace ErrorSystem
             // live outside the program directory.
             LogFile = Path.Combine(AssemblyDirectory, filename);
 
-            // An existing file is left as it is, even if it has no node for this client or
-            // application.
+            // An existing file is kept; FindApplication adds a missing client or application node,
+            // which the first write saves.
             if (!File.Exists(LogFile))
             {
 
@@ -364,8 +364,8 @@ namespace ErrorSystem
 
                 cerrorType cError = ErrorDoc.cerror.First;
 
-                // Stands in for a missing client so the app loop below has something to iterate.
-                clientType client = new clientType((XmlNode)null);
+                // Null until a client with ClientId is found; a missing client is added below.
+                clientType client = null;
 
                 foreach (clientType cl in cError.client)
                 {
@@ -377,6 +377,13 @@ namespace ErrorSystem
 
                 }
 
+                if (client == null)
+                {
+                    client = cError.client.Append();
+
+                    client.ID.Value = ClientId;
+                }
+
                 foreach (appType app in client.app)
                 {
                     // Unlike the client search, the first application with a matching ID is
@@ -386,6 +393,13 @@ namespace ErrorSystem
                         return app;
 
                 }
+
+                // No application matched, so it is added in memory; the next write saves it.
+                appType newApp = client.app.Append();
+
+                newApp.ID.Value = appId;
+
+                return newApp;
             }
             catch (Exception e)
             {
@@ -398,8 +412,7 @@ namespace ErrorSystem
                 }
             }
 
-            // Null means no matching application or a load failure; later writes then fail into
-            // the event log.
+            // Null means a load failure; later writes then fail into the event log.
             return null;
 
         }

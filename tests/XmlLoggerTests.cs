@@ -85,10 +85,13 @@ public class XmlLoggerTests : IDisposable
         File.WriteAllText(file, "<cerror><client ID=\"Other\"><app ID=\"Billing\" /></client><client ID=\"ACME\"><app ID=\"Shop\" /><app ID=\"Billing\" /></client></cerror>");
 
         new XmlLogger("ACME", "Billing", file).Write("here");
+        new XmlLogger("ACME", "Pay", file).Write("new app");
+        new XmlLogger("New", "Billing", file).Write("new client");
+        new XmlLogger("ACME", "Pay", file).Write("again");
 
-        XElement app = XDocument.Load(file).Descendants("logentry").Single().Parent;
-        Assert.Equal("Billing", (string)app.Attribute("ID"));
-        Assert.Equal("ACME", (string)app.Parent.Attribute("ID"));
+        XElement[] entries = Entries(file);
+        Assert.Equal(new[] { "ACME/Billing", "ACME/Pay", "ACME/Pay", "New/Billing" }, entries.Select(e => e.Parent.Parent.Attribute("ID").Value + "/" + e.Parent.Attribute("ID").Value));
+        Assert.Equal(3, XDocument.Load(file).Root.Elements("client").Count());
     }
 
     [Fact]
@@ -138,11 +141,9 @@ public class XmlLoggerTests : IDisposable
     {
         Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(_dir, "events"));
         string file = LogPath();
-        File.WriteAllText(file, "<cerror><client ID=\"Other\"><app ID=\"Billing\" /></client></cerror>");
-
         XmlLogger logger = new XmlLogger("ACME", "Billing", file);
-        Assert.Null(logger.AppNode);
-        logger.Write("lost");
+
+        logger.Write((LogEntry)null);
 
         using (EventLog log = new EventLog("Application"))
         {
