@@ -72,7 +72,7 @@ namespace CentralError
     }
 
     /// <summary>
-    ///   Wraps one element of the document; the node is null for a wrapper that stands for no element.
+    ///   Wraps one element of the document.
     ///   </summary>
     public class ElementType
     {
@@ -81,7 +81,7 @@ namespace CentralError
         /// <summary>
         ///   Wraps the given element.
         ///   </summary>
-        /// <param name="node">the element, or null</param>
+        /// <param name="node">the element</param>
         public ElementType(XmlNode node)
         {
             _node = node;
@@ -132,7 +132,7 @@ namespace CentralError
         /// <summary>
         ///   The children named name under parent, each wrapped by wrap.
         ///   </summary>
-        /// <param name="parent">the parent node, or null for no children</param>
+        /// <param name="parent">the parent node</param>
         /// <param name="name">the children's element name</param>
         /// <param name="wrap">makes the wrapper of a child</param>
         public ElementMember(XmlNode parent, string name, Func<XmlNode, T> wrap)
@@ -174,8 +174,6 @@ namespace CentralError
         ///   </summary>
         public IEnumerator<T> GetEnumerator()
         {
-            if (_parent == null) yield break;
-
             foreach (XmlNode child in _parent.ChildNodes)
             {
                 if (child.NodeType == XmlNodeType.Element && child.Name == _name) yield return _wrap(child);
@@ -252,7 +250,7 @@ namespace CentralError
         /// <summary>
         ///   Wraps the given element.
         ///   </summary>
-        /// <param name="node">the element, or null for a client with no applications</param>
+        /// <param name="node">the element</param>
         public clientType(XmlNode node) : base(node)
         {
         }
